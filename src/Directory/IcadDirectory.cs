@@ -18,7 +18,7 @@ namespace XmlMapperFatturePaServiceIcad.Directory
     {
         private readonly IcadParameters _parameters;
         /// <summary>
-        /// One client serves every request and is released in Dispose.
+        /// One client serves every request and is released in Dispose, or when a request fails.
         /// </summary>
         private readonly HttpClient _client = new HttpClient();
         private readonly List<IcadGroup> _list = new List<IcadGroup>();
@@ -54,9 +54,17 @@ namespace XmlMapperFatturePaServiceIcad.Directory
                     task = _client.PostAsJsonAsync(_parameters.Url + SuffissoUrlEsterno, splitted.ToJsonRequest());
 
                 // Wait blocks until the reply arrives. A transport failure surfaces as
-                // AggregateException and leaves the constructor, while an HTTP error status is
-                // passed on to IcadGroup, which records it.
-                task.Wait();
+                // AggregateException and leaves the constructor after releasing the client, while an
+                // HTTP error status is passed on to IcadGroup, which records it.
+                try
+                {
+                    task.Wait();
+                }
+                catch
+                {
+                    _client.Dispose();
+                    throw;
+                }
 
                 var group = new IcadGroup(task.Result, this);
                 _list.Add(group);
