@@ -57,7 +57,7 @@ namespace XmlMapperFatturePaServiceIcad.Directory
             IXmlMap map = null;
             // Selects the root's grandchildren, where ESITO, MESSAGGIO and FATTURE are looked up.
             // The query is deferred and reruns for each lookup.
-            var allChildren = document.XPathSelectElements("/*/*/*").Select(el => el);
+            var allChildren = document.XPathSelectElements("/*/*/*");
 
             string esito = allChildren.Where(el => el.Name.LocalName == "ESITO").Select(el => el.Value).FirstOrDefault();
 
@@ -67,7 +67,7 @@ namespace XmlMapperFatturePaServiceIcad.Directory
             if (esito == "OK")
             {
                 // Prossimo lavoro nel WS
-                var fattureResponse = allChildren.Where(el1 => el1.Name.LocalName == "FATTURE").SelectMany(el1 => el1.Elements(), (el1, el2) => el2);
+                var fattureResponse = allChildren.Where(el1 => el1.Name.LocalName == "FATTURE").SelectMany(el1 => el1.Elements());
 
                 foreach (var fattura in fattureResponse)
                 {
@@ -88,7 +88,7 @@ namespace XmlMapperFatturePaServiceIcad.Directory
             // A missing Stato leaves stato null, and the attribute value is then ICAD_ alone.
             var stato = fattura.Element(ns + "Stato")?.Value;
 
-            var fattureEsiti = fattura.Elements(ns + "Esiti").SelectMany(el1 => el1.Elements(), (el1, el2) => el2);
+            var fattureEsiti = fattura.Elements(ns + "Esiti").SelectMany(el1 => el1.Elements());
 
             foreach (var fatturaEsito in fattureEsiti)
             {
