@@ -114,11 +114,7 @@ namespace XmlMapperFatturePaServiceIcad.Dto
         /// </summary>
         private Action<Parameters, string> CastAction(Action<IcadParameters, string> action)
         {
-            return (o, v) =>
-            {
-                var typed = (IcadParameters)o;
-                action(typed, v);
-            };
+            return (o, v) => action((IcadParameters)o, v);
         }
 
         public IcadJsonRequest ToJsonRequest()
